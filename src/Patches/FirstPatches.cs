@@ -194,9 +194,10 @@ namespace PeldeBex.Munin.Patches
             {
                 try
                 {
-                    // Run, sail and air distance pass. Every other stat returns at once.
-                    if (stat != PlayerStatType.DistanceRun && stat != PlayerStatType.DistanceSail
-                        && stat != PlayerStatType.DistanceAir) return;
+                    // Walk, run, sail and air distance pass; OnStat drops air. Every other stat
+                    // returns at once.
+                    if (stat != PlayerStatType.DistanceWalk && stat != PlayerStatType.DistanceRun
+                        && stat != PlayerStatType.DistanceSail && stat != PlayerStatType.DistanceAir) return;
                     // Stats on any other profile are ignored.
                     if (Game.instance != null && __instance == Game.instance.GetPlayerProfile())
                         MuninControl.OnStat(stat, amount, cheated);
