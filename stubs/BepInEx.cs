@@ -50,16 +50,18 @@ namespace BepInEx.Configuration
     // A .cfg file of [sections] and "key = value" lines, each bound setting with its description.
     public sealed class ConfigFile
     {
-        internal sealed class Setting
+        private sealed class Setting
         {
             public string Section, Key, Value, Description;
         }
 
         private readonly List<Setting> _settings = new List<Setting>();
 
+        private readonly string _path;
+
         public ConfigFile(string path)
         {
-            ConfigFilePath = path;
+            _path = path;
             if (!File.Exists(path)) return;
             string section = "";
             foreach (string raw in File.ReadAllLines(path))
@@ -72,8 +74,6 @@ namespace BepInEx.Configuration
             }
         }
 
-        public string ConfigFilePath { get; }
-
         // A value in the file is read back; one that is not there is written with its default.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
@@ -85,12 +85,11 @@ namespace BepInEx.Configuration
                 _settings.Add(setting);
             }
             setting.Description = description;
-            var entry = new ConfigEntry<T>(this, setting, defaultValue);
             if (missing) Save();
-            return entry;
+            return new ConfigEntry<T>(setting.Value, defaultValue);
         }
 
-        internal void Save()
+        private void Save()
         {
             var sb = new StringBuilder();
             foreach (string section in _settings.Select((s) => s.Section).Distinct())
@@ -104,42 +103,26 @@ namespace BepInEx.Configuration
                 }
                 sb.Append('\n');
             }
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
-            File.WriteAllText(ConfigFilePath, sb.ToString());
+            Directory.CreateDirectory(Path.GetDirectoryName(_path));
+            File.WriteAllText(_path, sb.ToString());
         }
     }
 
     public sealed class ConfigEntry<T>
     {
-        private readonly ConfigFile _file;
-        private readonly ConfigFile.Setting _setting;
-        private T _value;
-
-        internal ConfigEntry(ConfigFile file, ConfigFile.Setting setting, T defaultValue)
+        internal ConfigEntry(string text, T defaultValue)
         {
-            _file = file;
-            _setting = setting;
             // A value the file holds that does not parse falls back to the default.
             try
             {
-                _value = typeof(T).IsEnum
-                    ? (T)Enum.Parse(typeof(T), setting.Value, true)
-                    : (T)Convert.ChangeType(setting.Value, typeof(T), CultureInfo.InvariantCulture);
+                Value = typeof(T).IsEnum
+                    ? (T)Enum.Parse(typeof(T), text, true)
+                    : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
             }
-            catch (Exception) { _value = defaultValue; }
+            catch (Exception) { Value = defaultValue; }
         }
 
-        // Setting a value writes the file.
-        public T Value
-        {
-            get { return _value; }
-            set
-            {
-                _value = value;
-                _setting.Value = Format(value);
-                _file.Save();
-            }
-        }
+        public T Value { get; set; }
 
         internal static string Format(T value)
         {

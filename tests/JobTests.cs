@@ -140,10 +140,9 @@ namespace PeldeBex.Munin.Tests
             Assert.True(MuninControl.HasEntry("death", "1") && MuninControl.HasEntry("death", "10"));
             Assert.Equal(10, MuninControl.GetCount(JournalStore.DeathsCount));
 
-            EnvMan.instance.m_day = 9;
+            EnvMan.instance.m_day = 8;
             player.SurvivedOneDay();
             Assert.False(MuninControl.HasEntry("day", "9"));
-            EnvMan.instance.m_day = 10;
             player.SurvivedOneDay();
             Assert.Equal(10, MuninControl.EntryDay("day", "10"));
 

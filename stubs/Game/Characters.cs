@@ -54,9 +54,9 @@ public class Player : Humanoid
     // A teleport lasts until the next frame.
     private void Update() { m_teleporting = false; }
 
-    // The character stands in the world; the stand-in has nothing more to set up.
+    // The character stands in the world as the local player.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void OnSpawned() { }
+    public void OnSpawned() { m_localPlayer = this; }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void AddKnownBiome(BiomeSector biome) { m_knownBiome.Add(BiomeSector.GetBiomeName(biome.Biome)); }
@@ -76,9 +76,9 @@ public class Player : Humanoid
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void StartDoodadControl(IDoodadController shipControl) { m_doodadController = shipControl; }
 
-    // The game's notice that a night has passed; the day itself is EnvMan's.
+    // A night has passed: a new day begins.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void SurvivedOneDay() { }
+    public void SurvivedOneDay() { EnvMan.instance.m_day++; }
 }
 
 public static class Heightmap

@@ -103,7 +103,7 @@ public static class StandInWorld
                 player.m_knownMaterial.UnionWith(_last.m_knownMaterial);
                 player.m_trophies.UnionWith(_last.m_trophies);
             }
-            Player.m_localPlayer = _last = player;
+            _last = player;
         }
         player.OnSpawned();
         return player;

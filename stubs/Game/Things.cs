@@ -109,7 +109,7 @@ public class Raven : MonoBehaviour
 
 public class MessageHud
 {
-    public enum MessageType { TopLeft = 1, Center = 2 }
+    public enum MessageType { TopLeft = 1 }
 
     public static MessageHud instance;
     public readonly List<string> m_messages = new List<string>();
