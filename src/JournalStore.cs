@@ -100,8 +100,9 @@ namespace PeldeBex.Munin
                 Key = key,
                 Day = day >= 0 ? day : -1,
                 HasPlace = hasPlace && IsFinite(x) && IsFinite(z),
-                X = hasPlace ? x : 0f,
-                Z = hasPlace ? z : 0f,
+                // Kept to the two decimals the file keeps, so a line reads the same once read back.
+                X = hasPlace ? (float)Math.Round(x, 2) : 0f,
+                Z = hasPlace ? (float)Math.Round(z, 2) : 0f,
                 Biome = biome ?? ""
             };
             // If hasPlace is true but a coordinate is NaN or infinite, HasPlace is false while X

@@ -62,13 +62,18 @@ namespace PeldeBex.Munin.Tests
             Assert.Contains("entry\t2\tmetal\tCopper\t-\t-\t-\t-\n", text);
             Assert.Contains("\tbegan\t\t", text);
             Assert.Equal(Saga.KnownHeading, MuninControl.RenderedLines()[0].Substring(2));
+            // A line reads the same once the journal is read back, wherever it was written.
+            Player.m_localPlayer.transform.position = new Vector3(3.496f, 0f, 0f);
+            Player.m_localPlayer.AddKnownBiome(new BiomeSector { Biome = Heightmap.Biome.Plains });
+            string[] lines = MuninControl.RenderedLines();
 
             StandInWorld.Leave();
             Host.Frame();
             Assert.False(MuninControl.IsLoaded);
             StandInWorld.Spawn();
             Assert.Equal("read", MuninControl.LastLoadNote);
-            Assert.Equal(3, MuninControl.EntryCount);
+            Assert.Equal(4, MuninControl.EntryCount);
+            Assert.Equal(lines, MuninControl.RenderedLines());
 
             File.WriteAllText(path, "not a journal");
             StandInWorld.Leave();
