@@ -44,13 +44,13 @@ namespace PeldeBex.Munin
         public static bool IsDeathMilestone(int deathNumber)
         {
             // Deaths 1, 10, 20, 30 and so on.
-            return deathNumber == 1 || (deathNumber > 0 && deathNumber % 10 == 0);
+            return deathNumber == 1 || (deathNumber > 0 && deathNumber % DeathStep == 0);
         }
 
         public static bool IsDayMilestone(int day)
         {
             // Days 10, 20, 30 and so on; day 0 never.
-            return day > 0 && day % 10 == 0;
+            return day > 0 && day % DayStep == 0;
         }
 
         public static bool IsHall(int piecesInRange)
