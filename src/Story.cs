@@ -198,7 +198,7 @@ namespace PeldeBex.Munin
         {
             // Dividing by 7 first keeps the opening style from following the wording index, which
             // also chooses among three.
-            int style = (int)((pick / 7u) % (uint)3);
+            int style = (int)((pick / 7u) % 3u);
             if (!e.HasDay) return KnownOpenings[style];
 
             // A biome entry already names its biome as the thing, so it gets no "in the ..." as
@@ -295,10 +295,10 @@ namespace PeldeBex.Munin
         {
             if (string.IsNullOrEmpty(key)) return "";
             string s = key;
-            int dollar = s.LastIndexOf('_');
+            int underscore = s.LastIndexOf('_');
             // For a $ token only the part after the last underscore is kept: "$a_b_CopperOre"
             // becomes "CopperOre", then "Copper Ore".
-            if (s.StartsWith("$", StringComparison.Ordinal) && dollar >= 0) s = s.Substring(dollar + 1);
+            if (s.StartsWith("$", StringComparison.Ordinal) && underscore >= 0) s = s.Substring(underscore + 1);
             var sb = new StringBuilder();
             for (int i = 0; i < s.Length; i++)
             {
