@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BepInEx;
 using UnityEngine;
+using PeldeBex.Core;
 
 namespace PeldeBex.Munin
 {
@@ -57,7 +58,7 @@ namespace PeldeBex.Munin
         internal static void Shutdown()
         {
             try { SaveNow(); }
-            catch (Exception ex) { global::PeldeBex.Core.Log.Warning("Could not save the journal on quit: " + ex.Message); }
+            catch (Exception ex) { Log.Warning("Could not save the journal on quit: " + ex.Message); }
             JournalWindow.SetOpen(false);
         }
 
@@ -70,7 +71,7 @@ namespace PeldeBex.Munin
             // fault line is written per 30 seconds, shared by every hook, so a second hook failing
             // in that window is not logged.
             _nextFault = Time.unscaledTime + CountSaveDelay;
-            global::PeldeBex.Core.Log.Error("Munin failed in " + where + ": " + ex);
+            Log.Error("Munin failed in " + where + ": " + ex);
         }
 
         internal static void OnSpawned(Player player)
@@ -145,7 +146,7 @@ namespace PeldeBex.Munin
                 {
                     string text = null;
                     try { text = System.IO.File.ReadAllText(path); }
-                    catch (Exception ex) { global::PeldeBex.Core.Log.Warning("Could not read the journal " + System.IO.Path.GetFileName(path) + ": " + ex.Message); }
+                    catch (Exception ex) { Log.Warning("Could not read the journal " + System.IO.Path.GetFileName(path) + ": " + ex.Message); }
                     JournalStore loaded = null;
                     // Kept when the read failed, because TryParse is then skipped; an unreadable
                     // file is set aside like a damaged one.
@@ -154,7 +155,7 @@ namespace PeldeBex.Munin
                     {
                         _store = loaded;
                         LastLoadNote = "read";
-                        global::PeldeBex.Core.Log.Debug("Read the journal " + System.IO.Path.GetFileName(path) + " with " + loaded.Count + " entries.");
+                        Log.Debug("Read the journal " + System.IO.Path.GetFileName(path) + " with " + loaded.Count + " entries.");
                     }
                     else
                     {
@@ -171,7 +172,7 @@ namespace PeldeBex.Munin
             }
             catch (Exception ex)
             {
-                global::PeldeBex.Core.Log.Error("Could not open the journal: " + ex);
+                Log.Error("Could not open the journal: " + ex);
                 _store = new JournalStore();
                 LastLoadNote = "error: " + ex.Message;
             }
@@ -188,7 +189,7 @@ namespace PeldeBex.Munin
             {
                 System.IO.File.Move(path, moved);
                 LastLoadNote = "set aside: " + problem;
-                global::PeldeBex.Core.Log.Warning("The journal " + System.IO.Path.GetFileName(path)
+                Log.Warning("The journal " + System.IO.Path.GetFileName(path)
                     + " is damaged (" + problem + "). It was moved to " + System.IO.Path.GetFileName(moved)
                     + " and a new one was started.");
             }
@@ -197,7 +198,7 @@ namespace PeldeBex.Munin
                 // The damaged file stays where it is. WriteAtomic deletes it before the next save,
                 // so it is lost then.
                 LastLoadNote = "set aside failed: " + problem;
-                global::PeldeBex.Core.Log.Error("The journal " + System.IO.Path.GetFileName(path) + " is damaged ("
+                Log.Error("The journal " + System.IO.Path.GetFileName(path) + " is damaged ("
                     + problem + ") and could not be moved aside: " + ex.Message
                     + ". A new one is kept in memory and written over it on the next save.");
             }
@@ -214,7 +215,7 @@ namespace PeldeBex.Munin
             if (!CanRecord(false)) return;
             int day = Day();
             int knew = Chronicle.Begin(_store, day, KnownToGame(player));
-            global::PeldeBex.Core.Log.Info("Munin began to remember on day " + day
+            Log.Info("Munin began to remember on day " + day
                 + ", with " + (knew - 1) + " things the game already knew.");
             // Saved at once rather than after the delay, so the knowledge taken in is not lost on
             // a crash.
@@ -231,7 +232,7 @@ namespace PeldeBex.Munin
             // journal dirty once more.
             _dirty = false;
             try { WriteAtomic(_path, JournalFormat.Serialize(_store)); return true; }
-            catch (Exception ex) { global::PeldeBex.Core.Log.Warning("Could not save the journal: " + ex.Message); return false; }
+            catch (Exception ex) { Log.Warning("Could not save the journal: " + ex.Message); return false; }
         }
 
         static void WriteAtomic(string path, string text)
@@ -319,7 +320,7 @@ namespace PeldeBex.Munin
             Written(Chronicle.First(_store, kind, prefab, MomentOf(player)));
         }
 
-        internal static void OnPlaced(Player player, global::Piece prefab, Vector3 pos, bool cheated)
+        internal static void OnPlaced(Player player, Piece prefab, Vector3 pos, bool cheated)
         {
             if (prefab == null) return;
             Count("placed");
@@ -354,7 +355,7 @@ namespace PeldeBex.Munin
             // by its instance id.
             if (id == _lastDeadPlayer) return;
             // Checked before the id is stored, so a call while alive does not use up the guard.
-            if (!((Character)player).IsDead()) return;
+            if (!player.IsDead()) return;
             // Stored even when recording is not allowed, so that death is never recorded later.
             _lastDeadPlayer = id;
             Count("death");
@@ -426,7 +427,7 @@ namespace PeldeBex.Munin
             SaveNow();
             Version++;
             var line = Saga.Line(e, Names);
-            global::PeldeBex.Core.Log.Debug("Remembered " + e.Kind + " " + e.Key + " on day " + e.Day + ": " + line);
+            Log.Debug("Remembered " + e.Kind + " " + e.Key + " on day " + e.Day + ": " + line);
             Announce(line);
             SagaSigns.RefreshAll();
         }
@@ -443,16 +444,16 @@ namespace PeldeBex.Munin
             LastAnnounced = line;
             // Separate tries, so a failed sound still lets the HUD line show.
             try { Croak(); }
-            catch (Exception ex) { global::PeldeBex.Core.Log.Debug("The croak failed: " + ex.Message); }
+            catch (Exception ex) { Log.Debug("The croak failed: " + ex.Message); }
             try
             {
                 MessageHud.instance?.ShowMessage(MessageHud.MessageType.TopLeft, line);
             }
-            catch (Exception ex) { global::PeldeBex.Core.Log.Debug("The announce line failed: " + ex.Message); }
+            catch (Exception ex) { Log.Debug("The announce line failed: " + ex.Message); }
         }
 
         static GameObject _croakPrefab;
-        static global::Raven _raven;
+        static Raven _raven;
 
         /// <summary>
         /// A raven's call at the character. The sound is looked up once: the game's own "sfx_raven_kaw"
@@ -487,11 +488,11 @@ namespace PeldeBex.Munin
                 // The last resort: a raven already loaded, whose idle effect is played.
                 if (_croakPrefab == null)
                 {
-                    _raven = Resources.FindObjectsOfTypeAll<global::Raven>()
+                    _raven = Resources.FindObjectsOfTypeAll<Raven>()
                         .FirstOrDefault((r) => r != null && r.m_idleEffect != null && r.m_idleEffect.HasEffects());
                     SoundSource = _raven != null ? "raven idle effect" : "none";
                 }
-                global::PeldeBex.Core.Log.Debug("The croak comes from: " + SoundSource + ".");
+                Log.Debug("The croak comes from: " + SoundSource + ".");
             }
             if (_croakPrefab != null)
             {
@@ -575,7 +576,7 @@ namespace PeldeBex.Munin
             catch (Exception ex)
             {
                 // Whatever was gathered before the failure is still returned.
-                global::PeldeBex.Core.Log.Warning("Could not read everything the game already knew: " + ex.Message);
+                Log.Warning("Could not read everything the game already knew: " + ex.Message);
             }
             return list;
         }
@@ -591,17 +592,17 @@ namespace PeldeBex.Munin
             // _markedBoss marks the work as done. Without ZNetScene nothing is cached, and the
             // next call tries again.
             if (_markedBoss != null || ZNetScene.instance == null) return;
-            var m = new Dictionary<string, bool>(StringComparer.Ordinal);
-            var t = new HashSet<string>(StringComparer.Ordinal);
+            var marked = new Dictionary<string, bool>(StringComparer.Ordinal);
+            var trophies = new HashSet<string>(StringComparer.Ordinal);
             // Cleared so a run that threw halfway leaves no doubled keys for the retry.
             DefeatKeys.Clear();
             // Every prefab with a character the game marks as a boss.
             foreach (var go in ZNetScene.instance.m_prefabs)
             {
-                var ch = go != null ? go.GetComponent<global::Character>() : null;
+                var ch = go != null ? go.GetComponent<Character>() : null;
                 // Player prefabs are left out even if marked.
-                if (ch == null || string.IsNullOrEmpty(ch.m_name) || ch is global::Player || !ch.m_boss) continue;
-                m[ch.m_name] = true;
+                if (ch == null || string.IsNullOrEmpty(ch.m_name) || ch is Player || !ch.m_boss) continue;
+                marked[ch.m_name] = true;
                 var kind = Classify.KillKind(ch.m_bossOrder, true);
                 // When two bosses share a defeat key, the first found keeps it.
                 if (!string.IsNullOrEmpty(ch.m_defeatSetGlobalKey)
@@ -609,19 +610,19 @@ namespace PeldeBex.Munin
                     DefeatKeys.Add(new KeyValuePair<string, Creature>(ch.m_defeatSetGlobalKey,
                         new Creature { Kind = kind, Name = ch.m_name }));
                 // The trophies a boss itself can drop.
-                var drop = go.GetComponent<global::CharacterDrop>();
+                var drop = go.GetComponent<CharacterDrop>();
                 if (drop == null || drop.m_drops == null) continue;
                 foreach (var entry in drop.m_drops)
                 {
                     var piece = entry?.m_prefab != null ? entry.m_prefab.GetComponent<ItemDrop>() : null;
                     if (piece != null && piece.m_itemData?.m_shared is { } s && s.m_itemType == ItemDrop.ItemData.ItemType.Trophy)
-                        t.Add(entry.m_prefab.name);
+                        trophies.Add(entry.m_prefab.name);
                 }
             }
             // Set only at the end, so a throw in the loop leaves the lookup to be rebuilt.
-            _markedBoss = m; _bossTrophies = t;
-            global::PeldeBex.Core.Log.Debug("Bosses the game marks: " + string.Join(", ", m.Keys.ToArray())
-                + ". Boss trophies: " + string.Join(", ", t.ToArray()) + ".");
+            _markedBoss = marked; _bossTrophies = trophies;
+            Log.Debug("Bosses the game marks: " + string.Join(", ", marked.Keys.ToArray())
+                + ". Boss trophies: " + string.Join(", ", trophies.ToArray()) + ".");
         }
 
         /// <summary>Whether the game marks this creature as a boss.</summary>
@@ -653,8 +654,8 @@ namespace PeldeBex.Munin
             var center = bench.transform.position;
             var range = bench.GetStationBuildRange();
             int n = 0;
-            foreach (var p in global::Piece.s_allPieces)
-                if (p != null && p.gameObject.layer != global::Piece.s_ghostLayer && p.IsPlacedByPlayer()
+            foreach (var p in Piece.s_allPieces)
+                if (p != null && p.gameObject.layer != Piece.s_ghostLayer && p.IsPlacedByPlayer()
                     && Vector3.Distance(center, p.transform.position) < range)
                     n++;
             return n;
@@ -704,12 +705,12 @@ namespace PeldeBex.Munin
             try
             {
                 WriteAtomic(path, Saga.PlainText(Title, Lines()));
-                global::PeldeBex.Core.Log.Info("Saved the journal as text: " + path);
+                Log.Info("Saved the journal as text: " + path);
                 return path;
             }
             catch (Exception ex)
             {
-                global::PeldeBex.Core.Log.Warning("Could not save the journal as text: " + ex.Message);
+                Log.Warning("Could not save the journal as text: " + ex.Message);
                 return null;
             }
         }
